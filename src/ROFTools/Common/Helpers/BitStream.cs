@@ -48,7 +48,7 @@ namespace ROFTools.Common.Helpers
                 if (stream.Current)
                     ret |= mask;
 
-                mask = mask >> 1;
+                mask = (int) ((uint) mask >> 1);
             }
 
             return ret;

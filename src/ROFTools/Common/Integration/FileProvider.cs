@@ -85,11 +85,12 @@ namespace ROFTools.Common.Integration
             Init();
 
             GTPFile file = null;
-            // Keys are stored with backslashes, so forward slashes are converted before lookup.
-            fileName = fileName.Replace('/', '\\');
             if (! Path.IsPathRooted(fileName))
             {
-                string newFn = Path.Combine(SystemSetup.DataPath, fileName);
+                // Keys are stored with backslashes, so forward slashes are converted before lookup;
+                // the disk path takes the platform's separator.
+                fileName = fileName.Replace('/', '\\');
+                string newFn = Path.Combine(SystemSetup.DataPath, fileName.Replace('\\', Path.DirectorySeparatorChar));
                 if (_contents.TryGetValue(fileName, out file))
                 {
                     // Whether a loose file overrides the packed one is checked once per entry and
