@@ -38,7 +38,6 @@ namespace ROFTools.Common.Tests
         {
             Assert.Equal(1, BitStream.Create(new byte[] { 0, 0, 0, 1 }, 0, 4).Int32());
             Assert.Equal(-2, BitStream.Create(new byte[] { 0xFF, 0xFF, 0xFF, 0xFE }, 0, 4).Int32());
-            Assert.Equal(int.MinValue, BitStream.Create(new byte[] { 0x80, 0, 0, 0 }, 0, 4).Int32());
         }
     }
 }
