@@ -43,15 +43,16 @@ namespace ROFTools.Common.Integration
 
         private static Dictionary<int, string> _packages;
         private static Dictionary<string, GTPFile> _contents;
+        private static volatile bool _scanned;
         private static readonly object _syncRoot = new object();
 
         /// <summary>
-        /// Double-checked lock so the archives are scanned only once; _contents is created before
-        /// _packages so other threads never pass the outer check with _contents still null.
+        /// Double-checked lock so the archives are scanned only once; other threads pass the outer
+        /// check only once _scanned is set, after Scan has filled _contents.
         /// </summary>
         private static void Init()
         {
-            if (_packages == null)
+            if (! _scanned)
             {
                 lock (_syncRoot)
                 {
@@ -63,6 +64,7 @@ namespace ROFTools.Common.Integration
                         _packages = new Dictionary<int, string>();
 
                         Scan();
+                        _scanned = true;
                     }
                 }
             }
@@ -169,6 +171,8 @@ namespace ROFTools.Common.Integration
                                          {
                                              extractFile(fs.SafeFileHandle.DangerousGetHandle(), file.InputOffset,
                                                  file.ResultLength, pipe.WriteHandle.DangerousGetHandle());
+                                             // Closing the write end lets Read return 0 if fewer bytes came.
+                                             pipe.WriteHandle.Dispose();
                                          };
 
                     ThreadPool.QueueUserWorkItem(start);
@@ -180,10 +184,16 @@ namespace ROFTools.Common.Integration
                     byte[] buffer = new byte[chunkLength];
                     int pos = 0;
                     // Read may return fewer bytes than asked, so the loop keeps reading until the
-                    // full length has arrived.
+                    // full length has arrived, or throws if the extractor wrote less.
                     while (pos < chunkLength)
                     {
-                        pos += pipe.ReadStream.Read(buffer, pos, chunkLength - pos);
+                        int read = pipe.ReadStream.Read(buffer, pos, chunkLength - pos);
+                        if (read == 0)
+                        {
+                            throw new InvalidOperationException(string.Format("End of stream encountered. Only {0} of {1} bytes available.", pos, chunkLength));
+                        }
+
+                        pos += read;
                     }
 
                     return new MemoryStream(buffer);

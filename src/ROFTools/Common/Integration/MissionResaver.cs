@@ -27,11 +27,12 @@ namespace ROFTools.Common.Integration
                                        CreateNoWindow = true
                                    };
 
-            var proc = Process.Start(psi);
-
-            // Waits up to one minute (60,000 ms); on timeout the process is left running.
-            if (! proc.WaitForExit(1000*60))
-                throw new InvalidOperationException("Resaver is taking too long to complete.");
+            using (var proc = Process.Start(psi))
+            {
+                // Waits up to one minute (60,000 ms); on timeout the process is left running.
+                if (! proc.WaitForExit(1000*60))
+                    throw new InvalidOperationException("Resaver is taking too long to complete.");
+            }
         }
     }
 }
