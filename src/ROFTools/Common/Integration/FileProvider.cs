@@ -123,35 +123,33 @@ namespace ROFTools.Common.Integration
             {
                 using (FileStream fs = File.OpenRead(gtpPath))
                 {
+                    // The native lister writes into the pipe on a pool thread while this
+                    // thread reads it; reading must start before the pipe buffer fills, or the
+                    // writer blocks.
+                    using (var pipe = new Win32Pipe())
                     {
-                        // The native lister writes into the pipe on a pool thread while this
-                        // thread reads it; reading must start before the pipe buffer fills, or the
-                        // writer blocks.
-                        using (var pipe = new Win32Pipe())
+                        WaitCallback start = delegate { list(fs.SafeFileHandle.DangerousGetHandle(), pipe.WriteHandle.DangerousGetHandle()); };
+
+                        using (var sr = new StreamReader(pipe.ReadStream))
                         {
-                            WaitCallback start = delegate { list(fs.SafeFileHandle.DangerousGetHandle(), pipe.WriteHandle.DangerousGetHandle()); };
+                            ThreadPool.QueueUserWorkItem(start);
 
-                            using (var sr = new StreamReader(pipe.ReadStream))
+                            while (true)
                             {
-                                ThreadPool.QueueUserWorkItem(start);
+                                string line = sr.ReadLine();
 
-                                while (true)
-                                {
-                                    string line = sr.ReadLine();
+                                // An empty or whitespace line ends the listing for this
+                                // archive.
+                                if (String.IsNullOrWhiteSpace(line))
+                                    break;
 
-                                    // An empty or whitespace line ends the listing for this
-                                    // archive.
-                                    if (String.IsNullOrWhiteSpace(line))
-                                        break;
+                                // Each line is "path<TAB>offset<TAB>length"; a later archive
+                                // overwrites an entry with the same path.
+                                string[] parts = line.Split('\t');
+                                string filePath = parts[0].Replace('/', '\\').TrimStart('\\');
 
-                                    // Each line is "path<TAB>offset<TAB>length"; a later archive
-                                    // overwrites an entry with the same path.
-                                    string[] parts = line.Split('\t');
-                                    string filePath = parts[0].Replace('/', '\\').TrimStart('\\');
-
-                                    _contents[filePath] = new GTPFile(filePath, GetPackageId(gtpPath),
-                                        uint.Parse(parts[1]), uint.Parse(parts[2]));
-                                }
+                                _contents[filePath] = new GTPFile(filePath, GetPackageId(gtpPath),
+                                    uint.Parse(parts[1]), uint.Parse(parts[2]));
                             }
                         }
                     }
