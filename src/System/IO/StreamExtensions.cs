@@ -1,5 +1,3 @@
-using System.IO;
-
 namespace System.IO
 {
     public static class StreamExtensions
