@@ -12,7 +12,7 @@ namespace ROFTools.Common.Helpers
             for (; length > 0; length--)
             {
                 byte bitMask = 0x80;
-                for (int bitsRead = 8; bitsRead > 0; bitsRead--)
+                for (int bitsLeft = 8; bitsLeft > 0; bitsLeft--)
                 {
                     yield return (data[offset] & bitMask) != 0;
                     bitMask = (byte) (bitMask >> 1);
